@@ -41,7 +41,7 @@ public class ScriptTests
     private static string Settings(string inventory, int hunger, int thirst, string more = ", \"Config\": {}") =>
         $"{{\"Inventory\": {inventory}, \"Hunger\": {hunger}, \"Thirst\": {thirst}{more}}}";
 
-    private void Frame(Control pressed = Control.Context) => script.RunFrame(1f / 60, pressed);
+    private void Frame(params Control[] pressed) => script.RunFrame(1f / 60, pressed);
 
     private void Press(Keys key)
     {
