@@ -33,7 +33,7 @@ static class Program
         {
             string[] words = line.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
             string command = words.Length > 0 ? words[0] : "";
-            var pressed = new List<Control>();
+            var pressed = new Control[0];
             int frames = 1;
             switch (command)
             {
@@ -68,12 +68,12 @@ static class Program
                     }
                     script.PressKey(key);
                     if (MenuControls.TryGetValue(key, out Control control))
-                        pressed.Add(control);
+                        pressed = new[] { control };
                     break;
             }
 
             for (int i = 0; i < frames; i++)
-                script.RunFrame(1f / 60, pressed.ToArray());
+                script.RunFrame(1f / 60, pressed);
             foreach (string drawn in GTA.UI.Screen.Lines)
                 Console.WriteLine(drawn);
         }
