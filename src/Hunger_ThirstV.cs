@@ -193,11 +193,6 @@ public class Hunger_ThirstV : Script
         DrawBar(barX, hungerY, hunger / 100f, Color.OrangeRed);
         DrawBar(barX, thirstY, thirst / 100f, Color.DeepSkyBlue);
 
-        if (hunger <= 0 || thirst <= 0)
-        {
-            Game.Player.Character.ApplyDamage(5);
-        }
-
         isPlayerNearStore = false;
         foreach (Vector3 storeLocation in storeLocations)
         {
@@ -219,11 +214,6 @@ public class Hunger_ThirstV : Script
 
         DrawBar(barX, hungerY, hunger / 100f, Color.OrangeRed);
         DrawBar(barX, thirstY, thirst / 100f, Color.DeepSkyBlue);
-
-        if (hunger <= 0 || thirst <= 0)
-        {
-            Game.Player.Character.ApplyDamage(5);
-        }
 
         isPlayerNearStore = false;
         foreach (Vector3 storeLocation in storeLocations)

@@ -110,16 +110,16 @@ public class ScriptTests
     }
 
     [Theory]
-    [InlineData(0, 100, true)]
-    [InlineData(100, 0, true)]
-    [InlineData(1, 1, false)]
-    public void AnEmptyMeterTakesHealthEveryFrame(int hunger, int thirst, bool hurts)
+    [InlineData(0, 100, 5)]
+    [InlineData(100, 0, 5)]
+    [InlineData(1, 1, 0)]
+    public void AnEmptyMeterTakesFiveHealthEveryFrame(int hunger, int thirst, int damage)
     {
         Start(Settings("{}", hunger, thirst));
         Frame();
-        int health = Game.Player.Character.Health;
+        Assert.Equal(200 - damage, Game.Player.Character.Health);
         Frame();
-        Assert.Equal(hurts, health < 200 && Game.Player.Character.Health < health);
+        Assert.Equal(200 - 2 * damage, Game.Player.Character.Health);
     }
 
     [Fact]
