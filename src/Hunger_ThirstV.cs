@@ -160,16 +160,6 @@ public class Hunger_ThirstV : Script
             thirstDecreaseRate *= SwimmingThirstMultiplier;
         }
 
-        // Once more than 60000 ms of game time has passed, a whole per-minute rate is taken off at
-        // once and the timer restarts from now. The per-frame decay below keeps running alongside
-        // it.
-        if (Game.GameTime > gameTimer + 60000)
-        {
-            hunger = Math.Max(0, hunger - hungerDecreaseRate);
-            thirst = Math.Max(0, thirst - thirstDecreaseRate);
-            gameTimer = Game.GameTime;
-        }
-
         float deltaTime = Game.LastFrameTime;
         float minuteFraction = deltaTime / 60f;
 

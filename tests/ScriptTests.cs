@@ -80,14 +80,14 @@ public class ScriptTests
         Assert.Equal(new[] { "> Burger (x0)", "  Pizza (x0)", "  Sandwich (x0)", "  Water (x0)", "  Soda (x0)", "  Coffee (x0)" }, items);
     }
 
-    // How far both bars shrink over 30 one-second frames from full.
+    // How far both bars shrink over 90 one-second frames from full.
     private float[] Drop(int hour, bool running, bool swimming)
     {
         Start();
         World.ClockHours = hour;
         Game.Player.Character.IsSprinting = running;
         Game.Player.Character.IsInWater = swimming;
-        for (int i = 0; i < 30; i++)
+        for (int i = 0; i < 90; i++)
             script.RunFrame(1f);
         return new[] { 0.08f - Width(HungerFill), 0.08f - Width(ThirstFill) };
     }
@@ -104,6 +104,8 @@ public class ScriptTests
     public void BarsShrinkByTheHoursRateTimesTheActivity(int hour, bool running, bool swimming, double hungerRatio, double thirstRatio)
     {
         float[] baseline = Drop(8, false, false);
+        // 90 s at the morning's 0.8 a minute is 1.2 of the bar's 100.
+        Assert.Equal(0.08f * 1.2f / 100, baseline[0], 6);
         float[] drop = Drop(hour, running, swimming);
         Assert.InRange(drop[0] / baseline[0], hungerRatio * 0.98, hungerRatio * 1.02);
         Assert.InRange(drop[1] / baseline[1], thirstRatio * 0.98, thirstRatio * 1.02);
