@@ -198,9 +198,11 @@ public class Hunger_ThirstV : Script
             }
         }
 
-        // Disabling a control lasts only one frame, so this call must repeat every tick. It stops
-        // the game's own context action on that key while the store is opened through KeyDown.
-        Function.Call(Hash.DISABLE_CONTROL_ACTION, 0, (int)GTA.Control.Context, true);
+        // Disabling a control lasts only one frame, so this call must repeat every tick near a
+        // store. It stops the game's own context action on that key while the store is opened
+        // through KeyDown.
+        if (isPlayerNearStore)
+            Function.Call(Hash.DISABLE_CONTROL_ACTION, 0, (int)GTA.Control.Context, true);
 
         DrawBar(barX, hungerY, hunger / 100f, Color.OrangeRed);
         DrawBar(barX, thirstY, thirst / 100f, Color.DeepSkyBlue);

@@ -143,12 +143,14 @@ public class ScriptTests
     [Theory]
     [InlineData(2.9f, true)]
     [InlineData(3.1f, false)]
-    public void TheShopPromptShowsWithinThreeUnitsOfAStore(float distance, bool shown)
+    public void TheShopPromptShowsAndTheContextActionIsHeldBackWithinThreeUnitsOfAStore(float distance, bool shown)
     {
         Start();
         Game.Player.Character.Position = new Vector3(Store.X, Store.Y + distance, Store.Z);
-        Frame();
+        Frame(Control.Context);
         Assert.Equal(shown, Screen.Lines.Contains("help: ~w~Press ~INPUT_CONTEXT~ ~w~to shop."));
+        // Only there is the game's own context action held back.
+        Assert.Equal(!shown, Game.IsControlJustPressed(Control.Context));
     }
 
     [Fact]
