@@ -192,7 +192,7 @@ public class Hunger_ThirstV : Script
             {
                 isPlayerNearStore = true;
                 Function.Call(Hash.BEGIN_TEXT_COMMAND_DISPLAY_HELP, "STRING");
-                Function.Call(Hash.ADD_TEXT_COMPONENT_SUBSTRING_TEXT_LABEL, "~w~Press ~INPUT_CONTEXT~ ~w~to shop.");
+                Function.Call(Hash.ADD_TEXT_COMPONENT_SUBSTRING_PLAYER_NAME, "~w~Press ~INPUT_CONTEXT~ ~w~to shop.");
                 Function.Call(Hash.END_TEXT_COMMAND_DISPLAY_HELP, 0, false, true, -1);
                 break;
             }
@@ -214,7 +214,7 @@ public class Hunger_ThirstV : Script
             {
                 isPlayerNearStore = true;
                 Function.Call(Hash.BEGIN_TEXT_COMMAND_DISPLAY_HELP, "STRING");
-                Function.Call(Hash.ADD_TEXT_COMPONENT_SUBSTRING_TEXT_LABEL, "~w~Press ~INPUT_CONTEXT~ ~w~to shop.");
+                Function.Call(Hash.ADD_TEXT_COMPONENT_SUBSTRING_PLAYER_NAME, "~w~Press ~INPUT_CONTEXT~ ~w~to shop.");
                 Function.Call(Hash.END_TEXT_COMMAND_DISPLAY_HELP, 0, false, true, -1);
                 Function.Call(Hash.DISPLAY_HELP_TEXT_THIS_FRAME, "STRING", false);
                 break;

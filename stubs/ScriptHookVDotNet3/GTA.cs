@@ -111,7 +111,7 @@ namespace GTA.Native
 {
     public enum Hash
     {
-        GET_CLOCK_HOURS, DRAW_RECT, BEGIN_TEXT_COMMAND_DISPLAY_HELP, ADD_TEXT_COMPONENT_SUBSTRING_TEXT_LABEL,
+        GET_CLOCK_HOURS, DRAW_RECT, BEGIN_TEXT_COMMAND_DISPLAY_HELP, ADD_TEXT_COMPONENT_SUBSTRING_PLAYER_NAME,
         END_TEXT_COMMAND_DISPLAY_HELP, DISPLAY_HELP_TEXT_THIS_FRAME, DISABLE_CONTROL_ACTION
     }
 
@@ -132,7 +132,7 @@ namespace GTA.Native
                 case Hash.BEGIN_TEXT_COMMAND_DISPLAY_HELP:
                     help = "help: ";
                     break;
-                case Hash.ADD_TEXT_COMPONENT_SUBSTRING_TEXT_LABEL:
+                case Hash.ADD_TEXT_COMPONENT_SUBSTRING_PLAYER_NAME:
                     help += args[0];
                     break;
                 case Hash.END_TEXT_COMMAND_DISPLAY_HELP:
