@@ -18,6 +18,7 @@ public class Hunger_ThirstV : Script
     private NativeMenu inventoryMenu;
     private NativeMenu storeMenu;
     private Blip storeBlip;
+    private List<Blip> storeBlips = new List<Blip>();
     private float hunger = 100f;
     private float thirst = 100f;
     private Dictionary<string, int> inventory = new Dictionary<string, int>();
@@ -68,6 +69,7 @@ public class Hunger_ThirstV : Script
     {
         Tick += OnTick;
         KeyDown += OnKeyDown;
+        Aborted += (sender, e) => storeBlips.ForEach(blip => blip.Delete());
         gameTimer = Game.GameTime;
         // Settings load before the menu items are built, so the titles made in AddInventoryItem
         // already show the saved quantities.
@@ -102,6 +104,7 @@ public class Hunger_ThirstV : Script
             blip.Sprite = BlipSprite.Store;
             blip.Color = BlipColor.Green;
             blip.Name = "Convenience Store";
+            storeBlips.Add(blip);
         }
 
         UpdateInventoryMenu();

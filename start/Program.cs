@@ -1,5 +1,6 @@
-// Stands in for the script host: creates the script as the host does, runs its frames of 1/60 s and
-// hands it keys, on the game stand-in in stubs/. Commands, one a line, come from standard input.
+// Stands in for the script host: creates the script as the host does, runs its frames of 1/60 s,
+// hands it keys and stops it at the end, on the game stand-in in stubs/. Commands, one a line, come
+// from standard input.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -77,6 +78,8 @@ static class Program
             foreach (string drawn in GTA.UI.Screen.Lines)
                 Console.WriteLine(drawn);
         }
+        script.Abort();
+        Console.WriteLine($"script stopped: {World.Blips.Count} blips left");
     }
 
     private static float Number(string word) => float.Parse(word, CultureInfo.InvariantCulture);

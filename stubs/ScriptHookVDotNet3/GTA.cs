@@ -14,6 +14,7 @@ namespace GTA
     {
         public event EventHandler Tick;
         public event KeyEventHandler KeyDown;
+        public event EventHandler Aborted;
 
         // The host's part: one frame of the given length, with the controls held down during it.
         public void RunFrame(float seconds, params Control[] pressed)
@@ -28,6 +29,9 @@ namespace GTA
 
         // The host's part: one key goes down.
         public void PressKey(Keys key) => KeyDown?.Invoke(this, new KeyEventArgs(key));
+
+        // The host's part: the script is stopped, as when scripts are reloaded.
+        public void Abort() => Aborted?.Invoke(this, EventArgs.Empty);
     }
 
     public static class Game
@@ -81,6 +85,8 @@ namespace GTA
         public BlipSprite Sprite { get; set; }
         public BlipColor Color { get; set; }
         public string Name { get; set; }
+
+        public void Delete() => World.Blips.Remove(this);
     }
 
     public enum BlipSprite { Standard, Store }
