@@ -13,7 +13,6 @@ using Newtonsoft.Json;
 
 public class Hunger_ThirstV : Script
 {
-    private int gameTimer;
     private ObjectPool pool;
     private NativeMenu inventoryMenu;
     private NativeMenu storeMenu;
@@ -70,7 +69,6 @@ public class Hunger_ThirstV : Script
         Tick += OnTick;
         KeyDown += OnKeyDown;
         Aborted += (sender, e) => storeBlips.ForEach(blip => blip.Delete());
-        gameTimer = Game.GameTime;
         // Settings load before the menu items are built, so the titles made in AddInventoryItem
         // already show the saved quantities.
         LoadInventory();

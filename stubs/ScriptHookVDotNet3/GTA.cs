@@ -22,7 +22,6 @@ namespace GTA
             Screen.Lines.Clear();
             Game.Disabled.Clear();
             Game.Pressed = pressed;
-            Game.Time += seconds * 1000;
             Game.LastFrameTime = seconds;
             Tick?.Invoke(this, EventArgs.Empty);
         }
@@ -36,11 +35,9 @@ namespace GTA
 
     public static class Game
     {
-        internal static double Time;
         internal static Control[] Pressed = new Control[0];
         internal static readonly HashSet<Control> Disabled = new HashSet<Control>();
 
-        public static int GameTime => (int)Time;
         public static float LastFrameTime { get; internal set; }
         public static Player Player { get; set; } = new Player();
 
