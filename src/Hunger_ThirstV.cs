@@ -239,7 +239,7 @@ public class Hunger_ThirstV : Script
     {
         // The title is built as "Name (xN)". UpdateInventoryMenu rebuilds it in the same format,
         // keyed by itemName.
-        var item = new LemonUI.Menus.NativeItem($"{itemName} (x{GetItemQuantity(itemName)})", description);
+        var item = new NativeItem($"{itemName} (x{GetItemQuantity(itemName)})", description);
         item.Activated += (sender, args) => UseItem(itemName);
         inventoryMenu.Add(item);
         // This map lets UpdateInventoryMenu find each item's title again. Only items added here
@@ -249,7 +249,7 @@ public class Hunger_ThirstV : Script
 
     private void AddStoreItem(string itemName, int price)
     {
-        var item = new LemonUI.Menus.NativeItem($"Buy {itemName} (${price})", $"Purchase {itemName} to restore hunger/thirst.");
+        var item = new NativeItem($"Buy {itemName} (${price})", $"Purchase {itemName} to restore hunger/thirst.");
         item.Activated += (sender, args) => BuyItem(itemName, price);
         storeMenu.Add(item);
     }
