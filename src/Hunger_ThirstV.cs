@@ -41,8 +41,8 @@ public class Hunger_ThirstV : Script
     /// <summary>
     /// These fields hold the amount removed in the last frame, not a per-minute rate.
     /// </summary>
-    private float hungerDecreaseRate = 0f;
-    private float thirstDecreaseRate = 0f;
+    private float hungerFrameDecrease = 0f;
+    private float thirstFrameDecrease = 0f;
     private float RunningHungerMultiplier = 2f;
     private float RunningThirstMultiplier = 3.5f;
     private float SwimmingHungerMultiplier = 1.5f;
@@ -167,11 +167,11 @@ public class Hunger_ThirstV : Script
         // The locals are per-minute rates. The fields take the share for this frame. For example,
         // afternoon sprinting thirst is 4.5 × 3.5 = 15.75 per minute, and at 60 fps (about 0.0167
         // s per frame) that is 15.75 × 0.000278 ≈ 0.0044 per frame.
-        this.hungerDecreaseRate = hungerDecreaseRate * minuteFraction;
-        this.thirstDecreaseRate = thirstDecreaseRate * minuteFraction;
+        hungerFrameDecrease = hungerDecreaseRate * minuteFraction;
+        thirstFrameDecrease = thirstDecreaseRate * minuteFraction;
 
-        hunger = Math.Max(0, hunger - this.hungerDecreaseRate);
-        thirst = Math.Max(0, thirst - this.thirstDecreaseRate);
+        hunger = Math.Max(0, hunger - hungerFrameDecrease);
+        thirst = Math.Max(0, thirst - thirstFrameDecrease);
 
         DrawBar(barX, hungerY, hunger / 100f, Color.OrangeRed);
         DrawBar(barX, thirstY, thirst / 100f, Color.DeepSkyBlue);
